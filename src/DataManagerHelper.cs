@@ -76,8 +76,9 @@ namespace RENRIVAN.Framework.Edge
             bool autoLock = true;
 
             {
-                // Runs CreateInstance on a thread-pool task, passing it the raw parameter object.
-                return Task<object>.Factory.StartNew(CreateInstance, input);
+                // Runs CreateInstance on a thread-pool task, passing it the raw parameter object,
+                // and completes with its index once the entry is in the table.
+                return await Task<object>.Factory.StartNew(CreateInstance, input);
             }
         }
 

@@ -27,7 +27,7 @@ namespace RENRIVAN.Framework.Edge.Tests
 
         private async Task<object> Create(Dictionary<string, object> assoc)
         {
-            return ((Task<object>)await mHelper.CreateCLRInstance(assoc)).Result;
+            return await mHelper.CreateCLRInstance(assoc);
         }
 
         [Fact]
