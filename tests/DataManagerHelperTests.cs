@@ -25,11 +25,6 @@ namespace RENRIVAN.Framework.Edge.Tests
             };
         }
 
-        private async Task<object> Create(Dictionary<string, object> assoc)
-        {
-            return await mHelper.CreateCLRInstance(assoc);
-        }
-
         [Fact]
         public async Task InitInstanceCompletesWithNull()
         {
@@ -41,26 +36,26 @@ namespace RENRIVAN.Framework.Edge.Tests
         {
             Dictionary<string, object> enhanced = Assoc("DataSheetProxy", 101, "GetType");
             enhanced["resource_name"] = "sheet.EVDT";
-            Assert.Equal(101, await Create(enhanced));
+            Assert.Equal(101, await mHelper.CreateCLRInstance(enhanced));
             Assert.Equal(typeof(ExtVDTDataSheetProxy), await mHelper.CallCLRMethod(enhanced));
 
-            Assert.Equal(102, await Create(Assoc("DataSheetProxy", 102)));
+            Assert.Equal(102, await mHelper.CreateCLRInstance(Assoc("DataSheetProxy", 102)));
             Assert.Equal(typeof(VDTDataSheetProxy), await mHelper.CallCLRMethod(Assoc("DataSheetProxy", 102, "GetType")));
 
-            Assert.Equal(101, await Create(Assoc("IFOFileProxy", 101)));
+            Assert.Equal(101, await mHelper.CreateCLRInstance(Assoc("IFOFileProxy", 101)));
             Assert.Equal(typeof(IFOFileProxy), await mHelper.CallCLRMethod(Assoc("IFOFileProxy", 101, "GetType")));
 
-            Assert.Equal(-1, await Create(Assoc("OtherProxy", 103)));
+            Assert.Equal(-1, await mHelper.CreateCLRInstance(Assoc("OtherProxy", 103)));
         }
 
         [Fact]
         public async Task CallAndDisposeReturnTheProxysResults()
         {
-            await Create(Assoc("DataSheetProxy", 201));
+            await mHelper.CreateCLRInstance(Assoc("DataSheetProxy", 201));
             Assert.Equal(true, await mHelper.CallCLRMethod(Assoc("DataSheetProxy", 201, "DisposeResource")));
             Assert.Equal(false, await mHelper.DisposeCLRInstance(Assoc("DataSheetProxy", 201)));
 
-            await Create(Assoc("IFOFileProxy", 201));
+            await mHelper.CreateCLRInstance(Assoc("IFOFileProxy", 201));
             Assert.Null(await mHelper.DisposeCLRInstance(Assoc("IFOFileProxy", 201)));
 
             Exception e = await Assert.ThrowsAsync<Exception>(() => mHelper.DisposeCLRInstance(Assoc("DataSheetProxy", 201)));
