@@ -58,12 +58,8 @@ namespace RENRIVAN.Framework.Edge
         /// <param name="jsParamAssoc"></param>
         /// <returns></returns>
         public async Task<object> InitInstance(object jsParamAssoc) {
-            object ret_value = null;
-            bool autoLock = true;
-
             // Always completes with null, and the parameter is never read.
-            ret_value = null;
-            return ret_value;
+            return null;
         }
 
         /// <summary>
@@ -73,8 +69,6 @@ namespace RENRIVAN.Framework.Edge
         /// <returns></returns>
         public async Task<object> CreateCLRInstance(object input)
         {
-            bool autoLock = true;
-
             {
                 // Runs CreateInstance on a thread-pool task, passing it the raw parameter object,
                 // and completes with its index once the entry is in the table.
@@ -153,8 +147,6 @@ namespace RENRIVAN.Framework.Edge
         /// <returns></returns>
         public async Task<object> CallCLRMethod(object input)
         {
-            bool autoLock = true;
-
             {
                 // Runs CallMethod on the calling thread, unlike CreateCLRInstance, which starts a
                 // task.
