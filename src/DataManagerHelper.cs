@@ -169,10 +169,9 @@ namespace RENRIVAN.Framework.Edge
             // The argument array's length and element types must match the target method's
             // parameters, or Invoke throws.
             Object[] methodArgs = (Object[])convAssoc["method_args"];
-            object indexObj = convAssoc["index"];
             // The index must arrive boxed as an int, because unboxing a boxed double or long
             // straight to int throws InvalidCastException.
-            int index = (int)indexObj;
+            int index = (int)convAssoc["index"];
             object retObj = null;
 
             if (classType.Equals("DataSheetProxy"))
@@ -244,7 +243,7 @@ namespace RENRIVAN.Framework.Edge
                 {
                     // The lookup only checks that the index exists and throws if it does not. No
                     // method is called on the settings proxy, so retObj stays null.
-                    IFOFileProxy proxy = GetIFOFileProxy(index);
+                    GetIFOFileProxy(index);
                     mIFOFileProxyTable.Remove(index);
                 }
             }
