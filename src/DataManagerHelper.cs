@@ -69,11 +69,9 @@ namespace RENRIVAN.Framework.Edge
         /// <returns></returns>
         public async Task<object> CreateCLRInstance(object input)
         {
-            {
-                // Runs CreateInstance on a thread-pool task, passing it the raw parameter object,
-                // and completes with its index once the entry is in the table.
-                return await Task<object>.Factory.StartNew(CreateInstance, input);
-            }
+            // Runs CreateInstance on a thread-pool task, passing it the raw parameter object,
+            // and completes with its index once the entry is in the table.
+            return await Task<object>.Factory.StartNew(CreateInstance, input);
         }
 
         /// <summary>
@@ -147,11 +145,9 @@ namespace RENRIVAN.Framework.Edge
         /// <returns></returns>
         public async Task<object> CallCLRMethod(object input)
         {
-            {
-                // Runs CallMethod on the calling thread, unlike CreateCLRInstance, which starts a
-                // task.
-                return CallMethod(input);
-            }
+            // Runs CallMethod on the calling thread, unlike CreateCLRInstance, which starts a
+            // task.
+            return CallMethod(input);
         }
 
         /// <summary>
